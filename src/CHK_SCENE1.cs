@@ -35,7 +35,7 @@ public class CHK_SCENE1 : MonoBehaviour
 			_SwTimer += Time.deltaTime;
 			if(2.0f < _SwTimer ) {
 				_checkSwResult = 0;
-				if( _SwResult == SWorker.SocialWorkerResult.Suucess ) {
+				if( _SwResult == SWorker.SocialWorkerResult.Success ) {
 					GameObject.Find("Text").GetComponent<Text>().text = "SWorker.SocialWorkerResult.Suucess";
 				} else if( _SwResult == SWorker.SocialWorkerResult.Cancel ) {
 					GameObject.Find("Text").GetComponent<Text>().text = "SWorker.SocialWorkerResult.Cancel";

@@ -21,6 +21,11 @@ public class SendLog : MonoBehaviour
         return (uint)rt;
     }
 
+    /// <summary>
+    /// ログサーバーのURL（設定）。ホスト側で差し替えられる。
+    /// </summary>
+    public static string serverURL = "http://203.0.113.10:8123";
+
     private static SendLog _instance = null;
     public static SendLog Instance
     {
@@ -55,7 +60,7 @@ public class SendLog : MonoBehaviour
             {
                 string data_comp = _Global.Instance.ZIP_STRING(data);
 
-                string url = "http://203.0.113.10:8123";
+                string url = serverURL;
 
                 data = data_comp;
 

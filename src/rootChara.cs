@@ -96,7 +96,7 @@ public class rootChara : MonoBehaviour
 
     public void clickButton3()
     {
-        CommonSoundPlayer.Instance.playSE("button");
+        CommonSoundPlayer.Instance.playSE("button", string.Empty);
 
         // Same actor: confirm restarting from the top. Another actor: confirm starting a new
         // route, with the name put into "[N]".

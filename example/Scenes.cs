@@ -160,7 +160,8 @@ public static class Scenes
 			Set("_homeButton", Goto("top"));
 			Set("_button1", Goto("album"));
 			Set("_button2", Goto("list"));
-			Btns("Button3", "gotoYARINAOSU", "gotoKOISURU", "closeCanvasConfrom", "gotoPorolgue");
+			Btns("gotoYARINAOSU", "gotoKOISURU", "closeCanvasConfrom", "gotoPorolgue");
+			Btn("Button3").GetComponent<Button>().onClick.AddListener(_root.GetComponent<rootChara>().clickButton3);
 			break;
 		case "top":
 			BuildTop();
@@ -226,8 +227,10 @@ public static class Scenes
 			break;
 		case "Test":
 			_root.AddComponent<TestRootGame>();
+			_root.AddComponent<AppButton>();
 			New("Actor", _root, typeof(Image));
 			Btn("Button");
+			Btn("openSeldeliaGamelistUrl");
 			New("clickToCheck", _root).AddComponent<clickAndSceneFlow>().sceneFlow = "CHK_SCENE1";
 			break;
 		}
@@ -292,6 +295,10 @@ public static class Scenes
 		Set("_rootTop", _root.GetComponent<rootTop>());
 		Set("_button2", Btn("openPopupUI"));
 		Set("_facePanel", new[] { New("facePanel1", _root, typeof(Image)), New("facePanel2", _root, typeof(Image)) });
+		// rootTop shows this one by activating it.
+		var reviewAll = Off(New("PopupReviewAll", _root, typeof(Image), typeof(Animator)));
+		reviewAll.GetComponent<Image>().sprite = Blank("PopupReviewAll");
+		Set("_PopupReviewAll", reviewAll);
 		foreach (var p in new[] { "_PopupUIType1", "_PopupUIType2", "_PopupUIType3", "_PopupUIType4" })
 		{
 			Popup(p);

@@ -134,10 +134,12 @@ public class _MyCache
 		return true;
 	}
 
+	/// <summary>空の名前は画像を外す（顔プレートの無い行など）</summary>
 	public void setChildImage(GameObject parent, string child, string name)
 	{
 		if (string.IsNullOrEmpty(name))
 		{
+			Utility.getChildComponent<Image>(parent, child).sprite = null;
 			return;
 		}
 		setImage(Utility.getChildComponent<Transform>(parent, child).gameObject, name);

@@ -1,12 +1,19 @@
 // Stand-in for the Google mobile ads SDK (GoogleMobileAds.Api): not the SDK, just enough for the scripts to run.
-// There is no ad network: LoadAd delivers a blank ad (OnAdLoaded at the next frame), a shown interstitial is
-// dismissed at the frame after (OnAdClosed), and a destroyed ad fires nothing more.
+// There is no ad network: LoadAd delivers a blank ad (OnAdLoaded at the next frame), or none while MobileAds.NoFill
+// is set (OnAdFailedToLoad at the next frame); a shown interstitial is dismissed at the frame after (OnAdClosed), and
+// a destroyed ad fires nothing more.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace GoogleMobileAds.Api
 {
+	public static class MobileAds
+	{
+		// The stand-in's setting (not in the SDK): true = the network has no ad to fill a request.
+		public static bool NoFill = false;
+	}
+
 	public class AdSize
 	{
 		public static readonly AdSize MediumRectangle = new AdSize(300, 250);
@@ -70,11 +77,20 @@ namespace GoogleMobileAds.Api
 
 		public void LoadAd(AdRequest request)
 		{
+			bool fill = !MobileAds.NoFill;
 			EngineHost.Later(() =>
 			{
-				if (!destroyed && OnAdLoaded != null)
+				if (destroyed)
+				{
+					return;
+				}
+				if (fill && OnAdLoaded != null)
 				{
 					OnAdLoaded(this, EventArgs.Empty);
+				}
+				if (!fill && OnAdFailedToLoad != null)
+				{
+					OnAdFailedToLoad(this, new AdFailedToLoadEventArgs { Message = "No fill" });
 				}
 			});
 		}
@@ -112,16 +128,21 @@ namespace GoogleMobileAds.Api
 
 		public void LoadAd(AdRequest request)
 		{
+			bool fill = !MobileAds.NoFill;
 			EngineHost.Later(() =>
 			{
 				if (destroyed)
 				{
 					return;
 				}
-				loaded = true;
-				if (OnAdLoaded != null)
+				loaded = fill;
+				if (fill && OnAdLoaded != null)
 				{
 					OnAdLoaded(this, EventArgs.Empty);
+				}
+				if (!fill && OnAdFailedToLoad != null)
+				{
+					OnAdFailedToLoad(this, new AdFailedToLoadEventArgs { Message = "No fill" });
 				}
 			});
 		}

@@ -132,7 +132,7 @@ namespace UnityEngine
 		public static GameObject Find(string name)
 		{
 			foreach (var go in EngineHost._objects)
-				if (!go._destroyed && go.name == name && go.activeInHierarchy && !go.IsAsset) return go;
+				if (null != name && !go._destroyed && go.name == name && go.activeInHierarchy && !go.IsAsset) return go;
 			return null;
 		}
 

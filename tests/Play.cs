@@ -40,6 +40,7 @@ public static class Play
 		GooglePlayDownloader.Android = false;
 		GooglePlayDownloader.ExpansionFilePath = null;
 		Program.RealTime = false;
+		SendLog.serverURL = "http://127.0.0.1:8123";
 		if (!_installed)
 		{
 			Scenes.Install();

@@ -32,7 +32,6 @@ namespace UnityEngine.Video
 		bool _playWhenPrepared;
 
 		public void SetDirectAudioMute(ushort trackIndex, bool mute) { _mute[trackIndex] = mute; }
-		public bool GetDirectAudioMute(ushort trackIndex) { return _mute.TryGetValue(trackIndex, out bool m) && m; }
 
 		// The bytes are read on a background task; the result is handed over at the next frame.
 		public void Prepare()

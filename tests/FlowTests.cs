@@ -26,20 +26,6 @@ public class FlowTests
 		return seen.ToString();
 	}
 
-	/// <summary>
-	/// Frames of 20 ms of wall clock each (for at most 10 s) until the native ad answers: the stand-ins read its
-	/// file on another thread.
-	/// </summary>
-	static void Answered(int[] calls)
-	{
-		var clock = System.Diagnostics.Stopwatch.StartNew();
-		while (0 == calls[0] + calls[1] && clock.ElapsedMilliseconds < 10000)
-		{
-			System.Threading.Thread.Sleep(20);
-			Play.Wait(0);
-		}
-	}
-
 	static void Tap(string button)
 	{
 		Play.Get<Button>(button).onClick.Invoke();
@@ -312,7 +298,7 @@ public class FlowTests
 		var view = Scenes.New("adView", null, typeof(Image), typeof(Button));
 		view.SetActive(false);
 		Native(calls).getImageFromURL(view, "file://" + file, "https://example.com/act");
-		Answered(calls);
+		Play.Until(() => 0 != calls[0] + calls[1]);
 		Assert.Equal(new[] { 1, 0 }, calls);
 		Assert.True(view.activeSelf);
 		Assert.Equal(new Vector2(667, 333.5f), view.GetComponent<RectTransform>().sizeDelta);
@@ -335,7 +321,7 @@ public class FlowTests
 		var calls = new int[2];
 		var view = Scenes.New("adView", null, typeof(Button), typeof(RawImage), typeof(VideoPlayer));
 		Native(calls).getVideoFromURL(view, "file://" + file, "https://example.com/act");
-		Answered(calls);
+		Play.Until(() => 0 != calls[0] + calls[1]);
 		Play.Wait(2.5f);
 		var video = view.GetComponent<VideoPlayer>();
 		Assert.Equal(exists, video.isPlaying);

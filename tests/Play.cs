@@ -64,6 +64,20 @@ public static class Play
 		Program.Frames(Math.Max(1, (int)(seconds * 60)));
 	}
 
+	/// <summary>
+	/// Frames a few milliseconds of wall clock apart until done, or until ms have passed: file reads, web
+	/// requests and the typewriter text run on the real clock.
+	/// </summary>
+	public static void Until(Func<bool> done, int ms = 10000)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!done() && clock.ElapsedMilliseconds < ms)
+		{
+			System.Threading.Thread.Sleep(5);
+			Wait(0);
+		}
+	}
+
 	public static void Do(params string[] commands)
 	{
 		foreach (var c in commands)

@@ -10,7 +10,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
@@ -191,11 +190,7 @@ public class ShopTests
 	{
 		EngineHost.Log.Clear();
 		start();
-		for (int i = 0; i < 500 && !EngineHost.Log.Contains("end-Upload"); i++)
-		{
-			Thread.Sleep(10);
-			Play.Wait(0);
-		}
+		Play.Until(() => EngineHost.Log.Contains("end-Upload"), 5000);
 		Assert.Contains("end-Upload", EngineHost.Log);
 	}
 

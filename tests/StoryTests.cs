@@ -74,19 +74,6 @@ public class StoryTests
 		}
 	}
 
-	/// <summary>
-	/// Runs frames for `ms` of wall-clock time (the typewriter's clock) or until `done`.
-	/// </summary>
-	static void Real(int ms, Func<bool> done = null)
-	{
-		var clock = System.Diagnostics.Stopwatch.StartNew();
-		while (clock.ElapsedMilliseconds < ms && !(null != done && done()))
-		{
-			Play.Wait(0);
-			System.Threading.Thread.Sleep(5);
-		}
-	}
-
 	[Fact]
 	public void LoadingShowsTheBannerAndGaugeLoadsTheScenarioAndWaitsFiveSecondsForATap()
 	{
@@ -239,14 +226,14 @@ public class StoryTests
 	{
 		Begin("minato", chapter, 0, 10);
 		Play.Do("tap " + mode);
-		Real(5000, () => Choosing || Log.Contains(stop));
+		Play.Until(() => Choosing || Log.Contains(stop), 5000);
 		if (Choosing)
 		{
 			Play.Do("tap selectButton1");
 		}
 		Assert.Contains(stop, Log);
 		int n = Lines;
-		Real(2000);
+		Play.Until(() => false, 2000);
 		Assert.Equal(n, Lines);
 		Assert.Equal("MainGame", Play.Scene);
 	}

@@ -1,6 +1,7 @@
 // The start: plays the engine's part for the game's scripts. It opens "entryScene", runs frames of
 // 1/60 second (paced to real time, as the typewriter text reads the wall clock) and reads commands from
-// standard input, one a line: tap NAME, type NAME TEXT, click, back, wait SECONDS, show.
+// standard input, one a line: tap NAME, type NAME TEXT, click, back, wait SECONDS, show. It stops when the
+// game quits; at the end of its input it closes the app as the engine does.
 // Settings (environment): GAME_SAVE_DIR (save folder), GAME_LOG_SERVER (log server, default
 // http://127.0.0.1:8123), GAME_OBB_DIR (set: play as on Android with that expansion-file folder; empty:
 // no storage path).
@@ -35,9 +36,18 @@ public static class Program
 		SceneManager.LoadScene("entryScene");
 		Frames(1);
 		string line;
-		while (null != (line = Console.ReadLine()))
+		while (!EngineHost.QuitRequested && null != (line = Console.ReadLine()))
 		{
 			Command(line.Trim());
+		}
+		// The game quit (its data is written), or the input ended: the app is closed.
+		if (EngineHost.QuitRequested)
+		{
+			Console.WriteLine("quit");
+		}
+		else
+		{
+			EngineHost.Close();
 		}
 	}
 

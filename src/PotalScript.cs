@@ -142,6 +142,20 @@ public class PotalScript : MonoBehaviour
 		}
 	}
 
+	// 裏に回る時と終了する時にセーブデータを書く
+	void OnApplicationPause(bool pauseStatus)
+	{
+		if (pauseStatus)
+		{
+			_Global.Instance.SAVE(true);
+		}
+	}
+
+	void OnApplicationQuit()
+	{
+		_Global.Instance.SAVE(true);
+	}
+
 	public void shareWithScreenShot(string service, string text, string url, string image, UnityAction<SWorker.SocialWorkerResult> callback)
 	{
 		switch (service)

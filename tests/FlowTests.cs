@@ -143,13 +143,21 @@ public class FlowTests
 	}
 
 	[Fact]
-	public void TheAppEndPopupsYesQuits()
+	public void TheAppEndPopupsYesQuitsAndTheNextStartKeepsWhatChangedAsDoesGoingToTheBackground()
 	{
 		Play.Fresh();
-		Play.Open("title");
+		Play.Open("setting");
+		Play.Do("type InputField1 山田", "type InputField2 花子", "tap buttonOK", "tap nameDecide");
 		Play.Do("back", "tap ButtonYes");
 		Assert.True(EngineHost.QuitRequested);
 		Assert.False(Play.Open_("__AppEndPopup"));
+		Play.Restart();
+		Play.Open("setting");
+		Assert.Equal("山田", Play.Get<InputField>("InputField1").text);
+		_Global.Instance._heroineName = "桜";
+		EngineHost.Pause(true);
+		Play.Restart();
+		Assert.Equal("山田桜", _Global.Instance._heroineFamilyName + _Global.Instance._heroineName);
 	}
 
 	[Fact]

@@ -18,11 +18,19 @@ public static class Play
 
 	public static void Fresh()
 	{
-		Environment.SetEnvironmentVariable("GAME_SAVE_DIR", SaveDir);
 		if (Directory.Exists(SaveDir))
 		{
 			Directory.Delete(SaveDir, true);
 		}
+		Restart();
+	}
+
+	/// <summary>
+	/// A new start of the game on the save that is there.
+	/// </summary>
+	public static void Restart()
+	{
+		Environment.SetEnvironmentVariable("GAME_SAVE_DIR", SaveDir);
 		EngineHost.Reset();
 		// The game's singletons and its static counters and flags start anew, as in a new process.
 		foreach (var t in typeof(_Global).Assembly.GetTypes())

@@ -77,7 +77,7 @@ namespace UnityEngine
 		public static void OpenURL(string url) => EngineHost.OpenedURLs.Add(url);
 		public static void Quit()
 		{
-			PlayerPrefs.Save();
+			EngineHost.Close();
 			EngineHost.QuitRequested = true;
 		}
 	}

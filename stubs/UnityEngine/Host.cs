@@ -81,6 +81,13 @@ namespace UnityEngine
 			foreach (var c in Components()) if (Active(c)) Call(c, "OnApplicationPause", paused);
 		}
 
+		// The app closes: OnApplicationQuit on every active script, then PlayerPrefs are written.
+		public static void Close()
+		{
+			foreach (var c in Components()) if (Active(c)) Call(c, "OnApplicationQuit");
+			PlayerPrefs.Save();
+		}
+
 		public static void Reset()
 		{
 			foreach (var go in _objects) MarkDestroyed(go);

@@ -1,7 +1,7 @@
 /*
  * 画像名をキーにした Sprite のキャッシュ。画像は Resources の "image/" + 拡張子を除いた名前に
  * バイト列（TextAsset）として置かれ、読み込み後に Texture2D と Sprite（名前は渡された名前のまま）にする。
- * 非同期読み込みは checkFinishAllRoutine や画像を使う時に完了を確かめて取り込む。
+ * 非同期読み込みは checkFinishAllRoutine で完了を確かめて取り込み、読み込み中の画像を使う時はその場で読み終える。
  */
 using System.Collections.Generic;
 using System.IO;
@@ -82,6 +82,10 @@ public class _MyCache
 
 	private Sprite getSprite(string name)
 	{
+		if (_pending.ContainsKey(name))
+		{
+			regist(name, Resources.Load<TextAsset>(resourcePath(name)));
+		}
 		return ContainsKey(name) ? _cache[name] : null;
 	}
 

@@ -66,8 +66,8 @@ public class rootChara : MonoBehaviour
 
         //	配置アセットロード
         _MyCache.Instance.registTextureFromResourceBytesAsync(backgroundFileName);
-        // The texture is requested asynchronously and then set straight away, so the background
-        // may not appear until the cache finishes.
+        // The texture is requested asynchronously and then set straight away: the cache finishes
+        // the pending load when the image is set.
         _MyCache.Instance.setImage(background, backgroundFileName);
 
 

@@ -79,7 +79,6 @@ public class HomeTests
 		Progress("minato", 2, 0, 2, 0);
 		G._tempActorName = "rei";
 		Play.Open("chara");
-		Play.Open("chara");
 		Assert.Equal("bg_rei", Sprite("background"));
 		Assert.Equal("koisuru", Sprite("Button3"));
 		Play.Do("tap Button3");

@@ -281,11 +281,15 @@ public class StoryTests
 	}
 
 	[Theory]
-	[InlineData(10, "lastPanelHappy(Clone)", "still_minato_happy")]
-	[InlineData(9, "lastPanelNormal(Clone)", "still_minato_normal")]
-	public void TheEndRollShowsTheStillAndTheLastPanelByScoreAndATapResetsTheRoute(int score, string panel, string still)
+	[InlineData(10, "lastPanelHappy(Clone)", "still_minato_happy", "")]
+	[InlineData(9, "lastPanelNormal(Clone)", "still_minato_normal", "still_minato_happy")]
+	public void TheEndRollShowsTheUnlockedStillsAndTheLastPanelByScoreAndATapResetsTheRoute(int score, string panel, string still, string earlier)
 	{
 		Begin("minato", 2, 0, score);
+		if (0 < earlier.Length)
+		{
+			G.SET_STILL(earlier);
+		}
 		Through();
 		Assert.Equal("endRoll", Play.Scene);
 		Assert.True(G.GET_STILL_CONTAIN(still));
@@ -294,8 +298,8 @@ public class StoryTests
 		Assert.Equal(new[] { "blackPanel(Clone)", "unit(Clone)", panel },
 			Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).name));
 		var unit = content.GetChild(1);
-		Assert.Equal(still, unit.Find("Image1").GetComponent<Image>().sprite.name);
-		Assert.False(unit.Find("Image2").gameObject.activeSelf);
+		var shown = new[] { "Image1", "Image2", "Image3" }.Select(n => unit.Find(n)).Where(t => t.gameObject.activeSelf);
+		Assert.Equal(new[] { earlier, still }.Where(n => 0 < n.Length).Order(), shown.Select(t => t.GetComponent<Image>().sprite?.name).Order());
 		Assert.Equal(score < 10 ? null : still, content.GetChild(2).GetComponent<Image>().sprite?.name);
 		Assert.InRange(Play.Get<ScrollRect>("scrollView").normalizedPosition.y, 0f, 0.9f);
 		Play.Do("click");

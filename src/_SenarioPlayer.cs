@@ -32,8 +32,17 @@ public class _SenarioPlayer
 
 	// ================================================================
 
+	/// <summary>
+	/// アクター無し（エンドロールの後）はプロローグを選ぶ。
+	/// </summary>
 	public void initSenarioNumber(string actor, int chapter, int script)
 	{
+		if (0 == actor.Length)
+		{
+			actor = "prologue";
+			chapter = 0;
+			script = 0;
+		}
 		_step = new SenarioStepInfo();
 		_step.actorName = actor;
 		_step.capterNumber = chapter;
@@ -223,12 +232,15 @@ public class _SenarioPlayer
 
 	/// <summary>
 	/// 次に遊ぶ位置を保存する：次の話、finalScene の後は次の章の0話。
+	/// エンディングの後はそのエンディングのまま（進み具合はエンドロールが消す）。
 	/// </summary>
 	public void senarioEnd()
 	{
 		_Global g = _Global.Instance;
-		bool final = -1 != getSenarioFlg().IndexOf("finalScene");
-		g.SET_CAPTER(_step.actorName, final ? _step.capterNumber + 1 : _step.capterNumber);
+		string flg = getSenarioFlg();
+		bool final = -1 != flg.IndexOf("finalScene");
+		bool ending = -1 != flg.IndexOf("happyEnd") || -1 != flg.IndexOf("normalEnd");
+		g.SET_CAPTER(_step.actorName, final && !ending ? _step.capterNumber + 1 : _step.capterNumber);
 		g.SET_SCRIPT_NUMBER(_step.actorName, final ? 0 : _step.scriptNumber + 1);
 		g.SAVE(true);
 	}

@@ -245,6 +245,24 @@ public class HomeTests
 		Assert.Equal(purchaseAfter, G.GET_PURCHASE_DIAMOND());
 	}
 
+	[Fact]
+	public void WithNoActorThePlayIsFreeAndPlaysThePrologue()
+	{
+		Play.Fresh();
+		Gems(2, 0);
+		Play.Open("top", "checkStart");
+		Assert.True(Play.Open_("PopupUIType4"));
+		Play.Do("tap gotoGame");
+		Play.Wait(1);
+		PastLoading();
+		Assert.Equal("MainGame", Play.Scene);
+		Assert.Equal("prologue", _SenarioPlayer.Instance.getSenarioStepInfo().actorName);
+		Play.Until(() => 0 < Play.Get<Text>("bodyText").text.Length);
+		Assert.NotEmpty(Play.Get<Text>("bodyText").text);
+		Assert.Equal(2, G.GET_NORMAL_DIAMOND());
+		Assert.DoesNotContain(EngineHost.Log, line => line.StartsWith("Exception"));
+	}
+
 	[Theory]
 	[InlineData(1, 5)]
 	[InlineData(0, 1)]

@@ -242,7 +242,7 @@ public class StoryTests
 	[InlineData(true, 0, 0, "forceSenario=prologue,0,0", "list", "", "0,0,0")]
 	[InlineData(false, 1, 0, "", "top", "1,1", "1,0,0")]
 	[InlineData(false, 1, 1, "", "ToBeContinued", "2,0", "0,1,1")]
-	[InlineData(false, 2, 0, "", "endRoll", "11,0", "0,0,0")]
+	[InlineData(false, 2, 0, "", "endRoll", "10,0", "0,0,0")]
 	public void AScenarioEndSavesTheNextPointAndGoesOnByItsFlags(bool first, int chapter, int script, string param,
 		string scene, string next, string flags)
 	{
@@ -307,6 +307,23 @@ public class StoryTests
 		Assert.Equal("0,0,,0", G.GET_CAPTER("minato") + "," + G.GET_KOUKANDO("minato") + "," + G.CURRENT_ACTOR_NAME + "," + G.GET_REACH_CAPTER("minato"));
 		Play.Wait(1);
 		Assert.Equal("top", Play.Scene);
+	}
+
+	[Fact]
+	public void AGameClosedDuringTheEndRollResumesAtThatEndingForFree()
+	{
+		Begin("minato", 2, 0, 0);
+		Through();
+		Assert.Equal("endRoll", Play.Scene);
+		Play.Restart();
+		Play.Open("top", "checkStart");
+		Assert.True(Play.Open_("PopupUIType4"));
+		Play.Do("tap gotoGame");
+		Play.Wait(6);
+		Play.Do("tap gotoNext");
+		Until(() => Play.Scene == "MainGame" && 1 < Lines);
+		Assert.Equal(("minato", 11), (Step.actorName, Step.capterNumber));
+		Assert.DoesNotContain(EngineHost.Log, line => line.StartsWith("Exception"));
 	}
 
 	[Theory]

@@ -4,7 +4,9 @@
 // game quits; at the end of its input it closes the app as the engine does.
 // Settings (environment): GAME_SAVE_DIR (save folder), GAME_LOG_SERVER (log server, default
 // http://127.0.0.1:8123), GAME_OBB_DIR (set: play as on Android with that expansion-file folder; empty:
-// no storage path).
+// no storage path), GAME_SHARE_ANSWER (the user's answer to a share or mail: Success, Cancel, Error, ...),
+// GAME_AD_NOFILL=1 (AdMob fills no ad). It prints scene changes, the URLs the game opens and the ad
+// manager's state.
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -31,6 +33,8 @@ public static class Program
 			GooglePlayDownloader.Android = true;
 			GooglePlayDownloader.ExpansionFilePath = 0 < obb.Length ? obb : null;
 		}
+		SWorker.SocialWorker.Answer = Enum.Parse<SWorker.SocialWorkerResult>(Environment.GetEnvironmentVariable("GAME_SHARE_ANSWER") ?? "Success");
+		GoogleMobileAds.Api.MobileAds.NoFill = "1" == Environment.GetEnvironmentVariable("GAME_AD_NOFILL");
 		Scenes.Install();
 		SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("scene: " + scene.name);
 		SceneManager.LoadScene("entryScene");
@@ -63,6 +67,27 @@ public static class Program
 			}
 			EngineHost.Frame();
 			Scenes.Tick();
+			Report();
+		}
+	}
+
+	static int _urls;
+	static string _ad = string.Empty;
+
+	/// <summary>
+	/// Prints each URL the game opens and each change of the ad manager's state.
+	/// </summary>
+	static void Report()
+	{
+		for (; _urls < EngineHost.OpenedURLs.Count; _urls++)
+		{
+			Console.WriteLine("url: " + EngineHost.OpenedURLs[_urls]);
+		}
+		string ad = _AdSelectManager.Instance.ToString();
+		if (ad != _ad)
+		{
+			_ad = ad;
+			Console.WriteLine("ad: " + ad);
 		}
 	}
 

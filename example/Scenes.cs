@@ -295,7 +295,7 @@ public static class Scenes
 		Set("_rootTop", _root.GetComponent<rootTop>());
 		Set("_button2", Btn("openPopupUI"));
 		Set("_facePanel", new[] { New("facePanel1", _root, typeof(Image)), New("facePanel2", _root, typeof(Image)) });
-		// rootTop shows this one by activating it.
+		// rootTop shows this one by activating and opening it.
 		var reviewAll = Off(New("PopupReviewAll", _root, typeof(Image), typeof(Animator)));
 		reviewAll.GetComponent<Image>().sprite = Blank("PopupReviewAll");
 		Set("_PopupReviewAll", reviewAll);

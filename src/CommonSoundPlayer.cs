@@ -203,6 +203,7 @@ public class CommonSoundPlayer : MonoBehaviour {
             }
         }
         _seSource.loop = false;
+        _seSource.clip = chkSi.clip;
         // PlayOneShot lets effects overlap on the one source, and the volume is reread from
         // settings on every call.
         _seSource.PlayOneShot(chkSi.clip);

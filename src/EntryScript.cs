@@ -97,8 +97,8 @@ public class EntryScript : MonoBehaviour
         }
     }
     /// <summary>
-    /// States: 1 runs the first check and shows the dialog, 0 polls every frame, 99 starts the
-    /// fetch. _weakUp delays the scene change by one frame.
+    /// States: 1 runs the first check and shows the dialog, 2 waits for its button, 0 polls every
+    /// frame, 99 starts the fetch. _weakUp delays the scene change by one frame.
     /// </summary>
     void Update()
     {
@@ -112,7 +112,7 @@ public class EntryScript : MonoBehaviour
             return;
         }
 
-        // State 1 always falls through to the state 0 poll in the same frame.
+        // State 1 falls through to the state 0 poll in the same frame unless it shows the dialog.
         if (_checkState == 1)
         {
             _checkState = 0;
@@ -124,6 +124,7 @@ public class EntryScript : MonoBehaviour
                 _canvas.SetActive(true);
                 _displayText.text = localizeText.DL_CHECK;
                 _buttonText.text = localizeText.DL_BUTTON_TEXT;
+                _checkState = 2;
             }
         }
         if (_checkState == 0)

@@ -13,6 +13,7 @@ public class AppLovinListener: MonoBehaviour {
 	UnityEngine.Events.UnityAction<_Ad_Interface> _videoSuccess;
 	UnityEngine.Events.UnityAction<_Ad_Interface> _videoError;
 	UnityEngine.Events.UnityAction _videoReady;
+	bool _approved;
 
 	AppLovinWrapper applovinWrapper;
 
@@ -26,6 +27,7 @@ public class AppLovinListener: MonoBehaviour {
 		_videoSuccess = success;
 		_videoError = error;
 		_videoReady = ready;
+		_approved = false;
 	}
 		
 	/// <summary>
@@ -39,13 +41,14 @@ public class AppLovinListener: MonoBehaviour {
 		
 			// 広告を見続けると報酬がもらえるやつ
 			if (ev.Contains ("REWARDAPPROVEDINFO")) {
+				_approved = true;
 				_videoSuccess (applovinWrapper);
 				return;
 			}
 
 			// A hidden rewarded ad with no approval event before it counts as an error; there is
 			// no return, so later checks still run.
-			if (ev.Contains ("HIDDENINTER")) {
+			if (ev.Contains ("HIDDENINTER") && !_approved) {
 				_videoError (applovinWrapper);
 			}
 
@@ -181,6 +184,10 @@ public class AppLovinNative: _Ad_Interface{
 		// The shared component object _ApplovinNative is left in place; only the ad view is
 		// removed.
 		if (null != _AppLovinNativeGameObject) {
+			var video = _AppLovinNativeGameObject.GetComponent<UnityEngine.Video.VideoPlayer>();
+			if (null != video) {
+				UnityEngine.Object.Destroy (video.targetTexture);
+			}
 			UnityEngine.Object.Destroy (_AppLovinNativeGameObject);
 			_AppLovinNativeGameObject = null;
 		}
@@ -354,8 +361,10 @@ public class AppLovinNative: _Ad_Interface{
 			using (WWW www = new WWW(imageUrl)) {
 				yield return www;
 
-				// A failed download is not checked here, so the image path reports success even
-				// then.
+				if (!string.IsNullOrEmpty( www.error ) ) {
+					_error(parent);
+					yield break;
+				}
 				var tex = www.texture;
 				appLovinNativeGameObject.SetActive(true);
 				// Fits the texture inside half the screen while keeping aspect ratio; for example
@@ -431,8 +440,10 @@ public class AppLovinNative: _Ad_Interface{
 				}
 			};
 
+			bool failed = false;
 			UnityEngine.Video.VideoPlayer.ErrorEventHandler error=( UnityEngine.Video.VideoPlayer source, string message ) => {				
 				lock (sync) {
+					failed = true;
 					_error(parent);
 				}
 			};
@@ -462,7 +473,7 @@ public class AppLovinNative: _Ad_Interface{
 			}
 
 			// If playback has not started after 2 seconds, the handlers are removed and an error
-			// is reported.
+			// is reported, unless the error handler has already reported one.
 			yield return new WaitForSeconds(2.0f);
 
 			if (!video.isPlaying) {
@@ -470,7 +481,9 @@ public class AppLovinNative: _Ad_Interface{
 					video.prepareCompleted -= comp;
 					video.errorReceived -= error;
 					video.Stop();
-					_error(parent);
+					if (!failed) {
+						_error(parent);
+					}
 
 				}
 			}

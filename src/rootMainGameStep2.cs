@@ -38,7 +38,7 @@ public class rootMainGameStep2 : MonoBehaviour
 				global.SET_REACH_CAPTER(step.actorName, step.capterNumber);
 				global.SET_REACH_SCRIPT_NUMBER(step.actorName, 0);
 			}
-			if (global.GET_REACH_SCRIPT_NUMBER(step.actorName) < step.scriptNumber)
+			if (global.GET_REACH_CAPTER(step.actorName) == step.capterNumber && global.GET_REACH_SCRIPT_NUMBER(step.actorName) < step.scriptNumber)
 			{
 				global.SET_REACH_SCRIPT_NUMBER(step.actorName, step.scriptNumber);
 			}

@@ -136,9 +136,9 @@ public class rootShop : MonoBehaviour {
                 throw new System.Exception("rootShop:Exception: invalid value");
             }
 
-            // Uses column 2, so a row with exactly two columns throws here. Add also throws if the
-            // same pack appears twice.
-            otokuTextDic.Add(sTitle, tmps[2]);
+            // A row with exactly two columns has no column 2 and gets an empty text. Add throws if
+            // the same pack appears twice.
+            otokuTextDic.Add(sTitle, Utility.LIST_ITEM(tmps, 2));
             titleTextDic.Add(sTitle, tmps[0]);
         }
         // The black panel blocks input until the store and catalog are ready.

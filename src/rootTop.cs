@@ -65,6 +65,7 @@ public class rootTop : MonoBehaviour
 		closeReviewUI();
 		if (clearReview) {
 			_PopupReviewAll.SetActive(true);
+			UI(_PopupReviewAll, true);
 			_Global.Instance._clearAllReviewStep = -1;
 			return true;
 		}

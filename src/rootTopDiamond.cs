@@ -392,12 +392,6 @@ public class rootTopDiamond : MonoBehaviour
 		}
 		if (res == 2) {
 			_luckyDiamondItem.SetActive(true);
-			string actorName = _SenarioPlayer.Instance.getSenarioStepInfo().actorName;
-			// Reads the actor from the scenario player, not CURRENT_ACTOR_NAME, then marks the
-			// clear-1 step used.
-			if (global.GET_CLEAR1_LUCKY_STEP(actorName) == 1) {
-				global.SET_CLEAR1_LUCKY_STEP(actorName, -1);
-			}
 		}
 	}
 
@@ -434,6 +428,12 @@ public class rootTopDiamond : MonoBehaviour
 				if (_SwResult == SWorker.SocialWorkerResult.Success) {
 					_Global.Instance._lastLuckyTimer = Utility.currentTimeSeconds();
 					_Global.Instance._luckyCount ++;
+					string actorName = _SenarioPlayer.Instance.getSenarioStepInfo().actorName;
+					// Reads the actor from the scenario player, not CURRENT_ACTOR_NAME, then marks the
+					// clear-1 step used.
+					if (_Global.Instance.GET_CLEAR1_LUCKY_STEP(actorName) == 1) {
+						_Global.Instance.SET_CLEAR1_LUCKY_STEP(actorName, -1);
+					}
 					openDiamondRecoverSuccessUI();
 				} else if (_SwResult == SWorker.SocialWorkerResult.Cancel) {
 					_rootTop.openPopupErrorMessage(_SwServiceType, 1);

@@ -82,7 +82,7 @@ public class FlowTests
 		string dir = NewDir();
 		Entry(true, dir);
 		Assert.Equal("entryScene", Play.Scene);
-		Assert.Equal(localizeText.DOWNLOAD_ERROR, Play.Get<Text>("displayText").text);
+		Assert.Equal(localizeText.DL_CHECK, Play.Get<Text>("displayText").text);
 		Assert.Equal(localizeText.DL_BUTTON_TEXT, Play.Get<Text>("buttonText").text);
 		Play.Do("tap callFetchOBB");
 		Play.Wait(1);
@@ -275,6 +275,11 @@ public class FlowTests
 		Play.Wait(1);
 		Assert.Equal((1, 0), (ok, ng));
 		Assert.Equal("_AdSelectManager:none", Ad);
+		// The ad's hidden event after its approval is no error.
+		var calls = new int[2];
+		new AppLovinWrapper(true, null, a => calls[0]++, a => calls[1]++);
+		Play.Wait(1);
+		Assert.Equal(new[] { 1, 0 }, calls);
 	}
 
 	[Theory]
@@ -295,18 +300,29 @@ public class FlowTests
 		Assert.Equal(urls, string.Join(",", ad.xmlParse(xml)));
 	}
 
-	[Fact]
-	public void ANativeImageAdFitsHalfTheScreenAndOpensItsAction()
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void ANativeImageAdFitsHalfTheScreenAndOpensItsActionOrReportsAnError(bool exists)
 	{
 		Play.Fresh();
 		string file = Path.Combine(NewDir(), "ad.png");
 		var png = new byte[24] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 3, 0xE8, 0, 0, 1, 0xF4 };
-		File.WriteAllBytes(file, png);
+		if (exists)
+		{
+			File.WriteAllBytes(file, png);
+		}
 		var calls = new int[2];
 		var view = Scenes.New("adView", null, typeof(Image), typeof(Button));
 		view.SetActive(false);
 		Native(calls).getImageFromURL(view, "file://" + file, "https://example.com/act");
 		Play.Until(() => 0 != calls[0] + calls[1]);
+		if (!exists)
+		{
+			Assert.Equal(new[] { 0, 1 }, calls);
+			Assert.False(view.activeSelf);
+			return;
+		}
 		Assert.Equal(new[] { 1, 0 }, calls);
 		Assert.True(view.activeSelf);
 		Assert.Equal(new Vector2(667, 333.5f), view.GetComponent<RectTransform>().sizeDelta);

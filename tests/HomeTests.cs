@@ -178,11 +178,10 @@ public class HomeTests
 		G._clear1ReviewStep = one;
 		G._clearFirst = howTo;
 		Play.Open("top");
-		string[] open = { Shown("PopupReviewAll") ? "PopupReviewAll" : null, Play.Open_("PopupReviewOne") ? "PopupReviewOne" : null,
-			Play.Open_("PopupHowToPlay") ? "PopupHowToPlay" : null };
-		Assert.Equal(new[] { popup }, open.Where(p => null != p));
+		string[] popups = { "PopupReviewAll", "PopupReviewOne", "PopupHowToPlay" };
+		Assert.Equal(new[] { popup }, popups.Where(p => Shown(p) && Play.Open_(p)));
 		Play.Open("top");
-		Assert.False(Shown("PopupReviewAll") || Play.Open_(popup));
+		Assert.False(Shown(popup) && Play.Open_(popup));
 	}
 
 	[Fact]
@@ -319,15 +318,25 @@ public class HomeTests
 	[InlineData(2, 0, 0, 9999, false)]
 	[InlineData(2, 3, 2, 9999, false)]
 	[InlineData(2, 3, 0, 0, false)]
-	public void TheLuckyGiftShowsOnlyUnderItsConditions(int normal, int videos, int lucky, int agoMinutes, bool shown)
+	[InlineData(4, 3, 2, 0, true, 1)]
+	public void TheLuckyGiftShowsOnlyUnderItsConditions(int normal, int videos, int lucky, int agoMinutes, bool shown, int clear1Step = 0)
 	{
 		Play.Fresh();
 		Progress("rei", 1, 1, 1, 1);
 		Gems(normal, 0, videos);
 		G._luckyCount = lucky;
 		G._lastLuckyTimer = Utility.currentTimeSeconds() - agoMinutes * 60;
+		G.SET_CLEAR1_LUCKY_STEP("rei", clear1Step);
 		Play.Open("top");
 		Assert.Equal(shown, Shown("openShaerUI"));
+		if (1 == clear1Step)
+		{
+			// The gift of the first chapter's clear stays until its share is done.
+			Play.Do("tap openShaerUI", "tap luckyShare(twitter)");
+			Play.Wait(2.5f);
+			Assert.Equal(-1, G.GET_CLEAR1_LUCKY_STEP("rei"));
+			Assert.False(Shown("openShaerUI"));
+		}
 	}
 
 	[Fact]

@@ -73,7 +73,7 @@ public static class Play
 	}
 
 	/// <summary>
-	/// Frames a few milliseconds of wall clock apart until done, or until ms have passed: file reads, web
+	/// Frames a frame's time of wall clock apart until done, or until ms have passed: file reads, web
 	/// requests and the typewriter text run on the real clock.
 	/// </summary>
 	public static void Until(Func<bool> done, int ms = 10000)
@@ -81,7 +81,7 @@ public static class Play
 		var clock = System.Diagnostics.Stopwatch.StartNew();
 		while (!done() && clock.ElapsedMilliseconds < ms)
 		{
-			System.Threading.Thread.Sleep(5);
+			System.Threading.Thread.Sleep(17);
 			Wait(0);
 		}
 	}

@@ -123,8 +123,10 @@ public class ShopTests
 		Assert.Equal(Ids.Select((id, i) => i < enabled), Ids.Select(id => Play.Get<Button>(id).interactable));
 	}
 
-	[Fact]
-	public void AnUnknownPackInTheTableStopsTheShop()
+	[Theory]
+	[InlineData("ダイヤ99個,-,")]
+	[InlineData("ダイヤ10個,-")]
+	public void AnUnknownPackInTheTableStopsTheShopAndARowOfTwoColumnsHasNoBadge(string firstRow)
 	{
 		Play.Fresh();
 		string root = EngineHost.ResourcesRoot, copy = Path.Combine(Path.GetTempPath(), "koi-res-" + Environment.ProcessId);
@@ -133,7 +135,8 @@ public class ShopTests
 			Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(copy, Path.GetRelativePath(root, f))));
 			File.Copy(f, Path.Combine(copy, Path.GetRelativePath(root, f)), true);
 		}
-		File.AppendAllText(Path.Combine(copy, "xlsx/shop.txt"), "\nダイヤ99個,-,");
+		string table = Path.Combine(copy, "xlsx/shop.txt");
+		File.WriteAllText(table, File.ReadAllText(table).Replace("ダイヤ10個,-,", firstRow));
 		EngineHost.ResourcesRoot = copy;
 		try
 		{
@@ -145,8 +148,14 @@ public class ShopTests
 			Directory.Delete(copy, true);
 		}
 		Assert.Equal("shop", Play.Scene);
-		Assert.Contains(EngineHost.Log, l => l.Contains("rootShop:Exception: invalid value"));
-		Assert.Null(GameObject.Find("frame_" + Ids[0]));
+		bool stops = firstRow.Contains("99");
+		Assert.Equal(stops, EngineHost.Log.Any(l => l.Contains("rootShop:Exception: invalid value")));
+		Assert.Equal(stops, null == GameObject.Find("frame_" + Ids[0]));
+		if (!stops)
+		{
+			Assert.Equal("ダイヤ10個", Child(Ids[0], "title"));
+			Assert.False(GameObject.Find("frame_" + Ids[0]).transform.Find("otoku").gameObject.activeSelf);
+		}
 	}
 
 	// A log server on 127.0.0.1 that keeps the bodies it receives.

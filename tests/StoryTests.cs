@@ -111,6 +111,7 @@ public class StoryTests
 	[InlineData(1, 0, "0,0", "1,0", "story")]
 	[InlineData(1, 1, "0,0", "1,1", "MainGame")]
 	[InlineData(1, 0, "2,1", "2,1", "story")]
+	[InlineData(1, 1, "2,0", "2,0", "MainGame")]
 	public void BeforePlayRecordsTheReachedPointDeductsTheQueuedGemSavesAndOpensTheStoryOrGame(int chapter, int script,
 		string reached, string expected, string scene)
 	{

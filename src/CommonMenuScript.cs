@@ -22,7 +22,7 @@ public class CommonMenuScript: MonoBehaviour
 	// app end popup
 	public static void openAppEndPopup(GameObject appEndPopup, UnityEngine.Events.UnityAction OK, UnityEngine.Events.UnityAction NG){
 		// Reuses an existing popup by name so repeated calls never stack a second copy.
-		var _appEnd = GameObject.Find ("__AppEndPopup");;
+		var _appEnd = GameObject.Find ("__AppEndPopup");
 		if (null == _appEnd)
 		{
 			// popup instantiate

@@ -12,7 +12,7 @@ public class EntryScript : MonoBehaviour
     private bool _weakUp = false;
     static public void callFirstScene(string firstScene)
     {
-        GameObject potal = GameObject.Find("_potalRoot") as GameObject;
+        GameObject potal = GameObject.Find("_potalRoot");
         if (null == potal)
         {
             SceneManager.LoadScene("Potal");

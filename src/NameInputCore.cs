@@ -21,7 +21,7 @@ public class NameInputCore : MonoBehaviour
 
     private void UI(GameObject obj, bool flg)
 	{
-		obj.gameObject.GetComponent<Animator>().SetBool("open", flg);
+		obj.GetComponent<Animator>().SetBool("open", flg);
 	}
 
     // ================================================================
@@ -175,14 +175,10 @@ public class NameInputCore : MonoBehaviour
 		string text = Utility.LOAD(__localizeCommon.FILENAME_xlsx_heroine_name);
 		// Each row is "family,given"; every line, including a trailing empty one, adds an entry to
 		// both lists.
-		string[] rows = text.Split(new char[]{
-			'\n',
-		});
+		string[] rows = text.Split('\n');
 		foreach (string current in rows)
 		{
-			string[] colums = current.Split(new char[]{
-				',',
-			});
+			string[] colums = current.Split(',');
 			this.familyNameList.Add(Utility.LIST_ITEM(colums, 0));
 			this.nameList.Add(Utility.LIST_ITEM(colums, 1));
 		}

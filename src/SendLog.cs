@@ -34,8 +34,7 @@ public class SendLog : MonoBehaviour
             if (null == _instance)
             {
                 GameObject go = Utility.GameobjectFindOrNew("SendLog");
-                MonoBehaviour mB = Utility.ComponentFindOrNew<SendLog>(go);
-                _instance = (SendLog)mB;
+                _instance = Utility.ComponentFindOrNew<SendLog>(go);
                 DontDestroyOnLoad(go);
             }
             return _instance;

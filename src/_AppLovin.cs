@@ -460,7 +460,7 @@ public class AppLovinNative: _Ad_Interface{
 			video.url = videoUrl;
 			video.audioOutputMode = UnityEngine.Video.VideoAudioOutputMode.Direct;
 			// Audio is muted when the BGM volume is zero or below.
-			video.SetDirectAudioMute (0, (0 >= _Global.Instance.getBgmVolume ()) ? true : false);
+			video.SetDirectAudioMute (0, 0 >= _Global.Instance.getBgmVolume ());
 			video.isLooping = true;
 			video.aspectRatio = VideoAspectRatio.NoScaling;
 

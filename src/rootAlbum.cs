@@ -76,8 +76,8 @@ public class rootAlbum : MonoBehaviour
         GameObject GO = GameObject.Find(filename);
         if (null == GO)
         {
-            GO = GameObject.Instantiate(_stillUnit) as GameObject;
-            GO.gameObject.name = filename;
+            GO = GameObject.Instantiate(_stillUnit);
+            GO.name = filename;
             GO.transform.SetParent(_contentParent.transform);
         }
         else
@@ -110,7 +110,7 @@ public class rootAlbum : MonoBehaviour
             // scale.
             GO.transform.localScale = Vector3.one;
 
-            Utility.setComponentButtonListener(GO.gameObject,
+            Utility.setComponentButtonListener(GO,
                 () =>
                 {
                     openStill(GO.name);
@@ -126,13 +126,13 @@ public class rootAlbum : MonoBehaviour
                 Utility.setComponentImage(GO, _happy);
                 // An empty listener replaces any earlier one so a tap on a locked still does
                 // nothing.
-                Utility.setComponentButtonListener(GO.gameObject, () => { });
+                Utility.setComponentButtonListener(GO, () => { });
                 GO.transform.localScale = Vector3.one;
             }
             else
             {
                 Utility.setComponentImage(GO, _normal);
-                Utility.setComponentButtonListener(GO.gameObject, () => { });
+                Utility.setComponentButtonListener(GO, () => { });
                 GO.transform.localScale = Vector3.one;
             }
         }

@@ -62,7 +62,7 @@ public class rootEndroll : MonoBehaviour
                 continue;
             }
             // Picks a random index below the count, e.g. a value of 0.5 gives 49999 % 7 = 6.
-            int index = (int)(Random.value * (float)99999) % totalSize;
+            int index = (int)(Random.value * 99999f) % totalSize;
             string imgName = LIST[index];
             _MyCache.Instance.setImageRange(GO, imgName, 350.0f, 250.0f);
 
@@ -114,7 +114,7 @@ public class rootEndroll : MonoBehaviour
 
     private void addBlackPanel()
     {
-        GameObject GO = GameObject.Instantiate(_blackPanel) as GameObject;
+        GameObject GO = GameObject.Instantiate(_blackPanel);
         GO.transform.SetParent(_scrollContent.transform);
         GO.GetComponent<UnityEngine.UI.Image>().SetNativeSize();
 
@@ -123,7 +123,7 @@ public class rootEndroll : MonoBehaviour
 
     private void addMessagePanel()
     {
-        GameObject GO = GameObject.Instantiate(_unit) as GameObject;
+        GameObject GO = GameObject.Instantiate(_unit);
         GO.transform.SetParent(_scrollContent.transform);
         GO.transform.localScale = Vector3.one;
 
@@ -155,7 +155,7 @@ public class rootEndroll : MonoBehaviour
     {
         if (isHappy)
         {
-            GameObject GO = GameObject.Instantiate(_lastPanelHappy) as GameObject;
+            GameObject GO = GameObject.Instantiate(_lastPanelHappy);
             GO.transform.SetParent(_scrollContent.transform);
             GO.GetComponent<UnityEngine.UI.Image>().SetNativeSize();
             GO.transform.localScale = Vector3.one;
@@ -164,7 +164,7 @@ public class rootEndroll : MonoBehaviour
         }
         else
         {
-            GameObject GO = GameObject.Instantiate(_lastPanelNormal) as GameObject;
+            GameObject GO = GameObject.Instantiate(_lastPanelNormal);
             GO.transform.SetParent(_scrollContent.transform);
             GO.GetComponent<UnityEngine.UI.Image>().SetNativeSize();
             GO.transform.localScale = Vector3.one;

@@ -74,7 +74,7 @@ public class rootMainGame : MonoBehaviour
 	{
 		// Every panel handled here is driven by an Animator "open" bool, so each passed object
 		// needs an Animator.
-		obj.gameObject.GetComponent<Animator>().SetBool("open", flg);
+		obj.GetComponent<Animator>().SetBool("open", flg);
 	}
 
     // ================================================================
@@ -158,7 +158,7 @@ public class rootMainGame : MonoBehaviour
 		// Opening or closing the menu always cancels auto-play and fast-forward.
 		this._autoPlay = 0;
 		//
-		bool flg = this._CanvasMenu.gameObject.GetComponent<Animator>().GetBool("open");
+		bool flg = this._CanvasMenu.GetComponent<Animator>().GetBool("open");
 		if (flg)
 		{
 			closeMenu();

@@ -150,7 +150,7 @@ public class rirekiLayout : MonoBehaviour
 
         if (null == _current)
         {
-            GameObject GO = GameObject.Instantiate(_rirekiText) as GameObject;
+            GameObject GO = GameObject.Instantiate(_rirekiText);
             GO.SetActive(true);
             GO.transform.SetParent(this.transform);
             GO.name = "rireki";
@@ -185,7 +185,7 @@ public class rirekiLayout : MonoBehaviour
 			{
 				//	新しいオブジェクト作り直しマース
 				_current = null;
-				_totalHeight += (h + 0.0f);
+				_totalHeight += h;
 				h = 0;
 			}
 		}

@@ -32,7 +32,7 @@ public class rootSetting : MonoBehaviour
     void clac(GameObject textbox, GameObject scrollView)
     {
         Text txt = textbox.GetComponent<Text>();
-        Transform prt = textbox.transform.parent as Transform;
+        Transform prt = textbox.transform.parent;
         GridLayoutGroup grid =  prt.GetComponent<GridLayoutGroup>();
         grid.cellSize = new Vector2(1000f, txt.preferredHeight);
 
@@ -90,7 +90,7 @@ public class rootSetting : MonoBehaviour
         }
 
         // 0x03 + 0x04 is 7, the same value the mail callback ORs in (1 + 2 + 4).
-        if ((int)_checkSwResult == (0x03 + 0x04))
+        if (_checkSwResult == (0x03 + 0x04))
         {
             _SwTimer += Time.deltaTime;
             // The result is held back for 2 seconds. Clearing the flag makes the popup show once.

@@ -185,8 +185,8 @@ public class rootShop : MonoBehaviour {
         {
             // One row per catalog product. The name "frame_" + id is how updateButton finds the
             // row again.
-            GameObject _instance = Instantiate(_shopUnit).gameObject;
-            _instance.gameObject.name = "frame_" + product.id;
+            GameObject _instance = Instantiate(_shopUnit);
+            _instance.name = "frame_" + product.id;
             _instance.transform.SetParent(_content.transform);
             // SetParent can leave a scale inherited from the parent, so scale is reset to keep
             // rows at prefab size.

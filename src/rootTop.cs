@@ -256,10 +256,10 @@ public class rootTop : MonoBehaviour
 
 		// Each line is one CSV row: column 1 is the actor, 2 the text, 3 to 5 are images. Commas
 		// inside fields are written as -*-COMMA-*-.
-		string[] data = script.Replace("[R]", string.Empty).Split(new Char[] {'\n'});
+		string[] data = script.Replace("[R]", string.Empty).Split('\n');
 		List<string> cand = new List<string>();
 		foreach(string string01 in data){
-			string[] row = string01.Split(new Char [] {','});
+			string[] row = string01.Split(',');
 			// Rows with fewer than two columns have no actor and are skipped. A kept row must
 			// still have six columns to be read below.
 			if( row.Length <2 ){
@@ -293,7 +293,7 @@ public class rootTop : MonoBehaviour
 		int idx = randomPoint % cand.Count;
 
 
-		string[] unit = cand[idx].Split(new Char [] {','});
+		string[] unit = cand[idx].Split(',');
 
 		flowData F = new flowData();
 		F.isResult   = true;

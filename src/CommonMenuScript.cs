@@ -37,8 +37,8 @@ public class CommonMenuScript: MonoBehaviour
 
 		// Throws KeyNotFoundException if the prefab has no child named Text, ButtonYes or
 		// ButtonNo.
-		var messge = dic["Text"].GetComponent<Text> ();
-		messge.text = localizeText.END_MESSAGE;
+		var message = dic["Text"].GetComponent<Text> ();
+		message.text = localizeText.END_MESSAGE;
 
 		var _btnY = dic ["ButtonYes"];
 		var _btnN = dic ["ButtonNo"];

@@ -154,7 +154,7 @@ public class CommonSoundPlayer : MonoBehaviour {
 	/// <summary>
 	/// 登録サウンド数を返す
 	/// </summary>
-	public int Conut{
+	public int Count{
 		get {
 			return _clips.Count;
 		}

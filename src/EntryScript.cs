@@ -9,7 +9,7 @@ public class EntryScript : MonoBehaviour
     /// Static, so after the check passes once, a reloaded entry scene skips it.
     /// </summary>
     private static bool _isObbExist = false;
-    private bool _weakUp = false;
+    private bool _wakeUp = false;
     static public void callFirstScene(string firstScene)
     {
         GameObject potal = GameObject.Find("_potalRoot");
@@ -98,13 +98,13 @@ public class EntryScript : MonoBehaviour
     }
     /// <summary>
     /// States: 1 runs the first check and shows the dialog, 2 waits for its button, 0 polls every
-    /// frame, 99 starts the fetch. _weakUp delays the scene change by one frame.
+    /// frame, 99 starts the fetch. _wakeUp delays the scene change by one frame.
     /// </summary>
     void Update()
     {
-        if(_weakUp)
+        if(_wakeUp)
         {
-            _weakUp = false;
+            _wakeUp = false;
             callFirstScene("start");
         }
         if (_isObbExist)
@@ -134,7 +134,7 @@ public class EntryScript : MonoBehaviour
             {
                 _canvas.SetActive(false);
                 _isObbExist = true;
-                _weakUp = true;
+                _wakeUp = true;
                 _checkState = 0;
             }
             if (checkResult == -1)

@@ -92,8 +92,8 @@ public class NameInputCore : MonoBehaviour
 		// ファイルパス禁止文字
 		string afterNameText = nameText;
 		const char sChar = '\0';
-		char[] pathChars = Path.GetInvalidFileNameChars();
-		char[] fileChars = Path.GetInvalidPathChars();
+		char[] fileNameChars = Path.GetInvalidFileNameChars();
+		char[] pathChars = Path.GetInvalidPathChars();
 		string[] ngStr =
 		{
 			"　" , " " , "\"" , "!" , "#" , "$" , "%" , "&" , "'" , "(" , ")" , "=" , "~" , "|" , "-" , "^" ,
@@ -101,17 +101,17 @@ public class NameInputCore : MonoBehaviour
 			"/" , "_" , "！" , "”" , "＃" , "＄" , "％" , "＆" , "’" , "（" , "）" , "＝" , "～" , "＾" , "｜" , "￥" ,
 			"｛" , "「" , "｀" , "＠" , "｝" , "」" , "＊" , "：" , "＋" , "；" , "＿" , "￥" , "？" , "・" , "＞" , "。" , "＜" , "、"
 		};
-		foreach (string current in ngStr)
+		foreach (string ng in ngStr)
 		{
-			afterNameText = afterNameText.Replace(current, string.Empty);
+			afterNameText = afterNameText.Replace(ng, string.Empty);
 		}
-		foreach (char current2 in pathChars)
+		foreach (char fileNameChar in fileNameChars)
 		{
-			afterNameText = afterNameText.Replace(current2, sChar);
+			afterNameText = afterNameText.Replace(fileNameChar, sChar);
 		}
-		foreach (char current3 in fileChars)
+		foreach (char pathChar in pathChars)
 		{
-			afterNameText = afterNameText.Replace(current3, sChar);
+			afterNameText = afterNameText.Replace(pathChar, sChar);
 		}
 		if (!nameText.Equals(afterNameText))
 		{
@@ -176,11 +176,11 @@ public class NameInputCore : MonoBehaviour
 		// Each row is "family,given"; every line, including a trailing empty one, adds an entry to
 		// both lists.
 		string[] rows = text.Split('\n');
-		foreach (string current in rows)
+		foreach (string row in rows)
 		{
-			string[] colums = current.Split(',');
-			this.familyNameList.Add(Utility.LIST_ITEM(colums, 0));
-			this.nameList.Add(Utility.LIST_ITEM(colums, 1));
+			string[] columns = row.Split(',');
+			this.familyNameList.Add(Utility.LIST_ITEM(columns, 0));
+			this.nameList.Add(Utility.LIST_ITEM(columns, 1));
 		}
 		// ---
 		resetInputField();

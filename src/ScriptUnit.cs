@@ -76,8 +76,7 @@ public class ScriptUnit
         int intNum1 =0;
         int intNum2 =0;
         int intNum3 =0;
-        string tmpStr = scriptLine;
-        string[] strAry = tmpStr.Split(',');
+        string[] strAry = scriptLine.Split(',');
         for( int ii = 0; ii < strAry.Length; ii++ ) 
         {
             strAry[ii]= strAry[ii].Replace("[R]", "\n");
@@ -121,30 +120,30 @@ public class ScriptUnit
 
         float position1_X;
         float position1_Y;
-        float position1_SacleXYZ;
+        float position1_ScaleXYZ;
         float.TryParse(strAry[17], out position1_X);
         float.TryParse(strAry[18], out position1_Y);
-        float.TryParse(strAry[19], out  position1_SacleXYZ);
+        float.TryParse(strAry[19], out  position1_ScaleXYZ);
         positionBody1.x = position1_X;
         positionBody1.y = position1_Y;
-        posScale1.x = position1_SacleXYZ;
-        posScale1.y = position1_SacleXYZ;
-        posScale1.z = position1_SacleXYZ;
+        posScale1.x = position1_ScaleXYZ;
+        posScale1.y = position1_ScaleXYZ;
+        posScale1.z = position1_ScaleXYZ;
 
         face2 = strAry[20];
         clothe2 = strAry[21];
 
         float position2_X;
         float position2_Y;
-        float position2_SacleXYZ;
+        float position2_ScaleXYZ;
         float.TryParse(strAry[22], out position2_X);
         float.TryParse(strAry[23], out position2_Y);
-        float.TryParse(strAry[24], out position2_SacleXYZ);
+        float.TryParse(strAry[24], out position2_ScaleXYZ);
         positionBody2.x = position2_X;
         positionBody2.y = position2_Y;
-        posScale2.x = position2_SacleXYZ;
-        posScale2.y = position2_SacleXYZ;
-        posScale2.z = position2_SacleXYZ;
+        posScale2.x = position2_ScaleXYZ;
+        posScale2.y = position2_ScaleXYZ;
+        posScale2.z = position2_ScaleXYZ;
 
         _isStill = strAry[26].Equals("True");
 
@@ -240,20 +239,15 @@ public class ScriptUnit
 
         if ( bgmSeEffect.Equals("bgm_start") ) 
         {
-            CommonSoundPlayer playSingleton;
-            playSingleton = CommonSoundPlayer.Instance;
-            playSingleton.playBGM(bgmSe);
+            CommonSoundPlayer.Instance.playBGM(bgmSe);
         } 
         else if ( bgmSeEffect.Equals("bgm_finish") ) 
         {
-            CommonSoundPlayer playSingleton;
-            playSingleton = CommonSoundPlayer.Instance;
-            playSingleton.stopBGM();
+            CommonSoundPlayer.Instance.stopBGM();
         } 
         else
         {
-            string __objectNam = "scriptSE";
-            CommonSoundPlayer.Instance.playSE(bgmSe, __objectNam);
+            CommonSoundPlayer.Instance.playSE(bgmSe, "scriptSE");
         }
 
         _nowReset = true;
@@ -373,8 +367,8 @@ public class ScriptUnit
                     var chkIdx = bufIdxs[li];
                     if (chkIdx < 0) continue;
 
-                    var face_obj = buf_GameObj[chkIdx, 2];
-                    var image_cmp = face_obj.GetComponent<Image>();
+                    var body_obj = buf_GameObj[chkIdx, 2];
+                    var image_cmp = body_obj.GetComponent<Image>();
                     if (null == image_cmp) continue;
                     if (null == image_cmp.sprite) continue;
 
@@ -410,12 +404,12 @@ public class ScriptUnit
             if (dat.targetBufIdx < 0) continue;
 
             var targetIdx = dat.targetBufIdx;
-            var clothe_obj = buf_GameObj[targetIdx, 1];
-            var face_obj = buf_GameObj[targetIdx, 2];
+            var face_obj = buf_GameObj[targetIdx, 1];
+            var body_obj = buf_GameObj[targetIdx, 2];
             var parnt = buf_GameObj[targetIdx, 3];
 
-            _MyCache.Instance.setImageImmediately(clothe_obj, dat.faceName);
-            _MyCache.Instance.setImageImmediately(face_obj, dat.bodyName);
+            _MyCache.Instance.setImageImmediately(face_obj, dat.faceName);
+            _MyCache.Instance.setImageImmediately(body_obj, dat.bodyName);
 
             if (!dat.chkFrame)
             {

@@ -9,7 +9,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 public class TestRootGame : MonoBehaviour
 {
-    static UnityEngine.Events.UnityAction eb;
     /// <summary>
     /// Stays true until the image is applied.
     /// </summary>

@@ -323,10 +323,10 @@ public class AppLovinNative: _Ad_Interface{
 			var bundle = "package_name="+localizeText.BUNDLE_ID;
 			var def = "format=nast&size=NATIVE&network=mobile&dnt=0";
 			var os = "android";
-			var ios = "platform=android&model="+model+"&brand=apple&os="+os;
+			var platform = "platform=android&model="+model+"&brand=apple&os="+os;
 			// Requests native ads that accept video in portrait lock; the platform parameters are
 			// fixed strings.
-			var url = host + "?" + sdkKey + "&" + bundle + "&" + def + "&" + ios + "&accept=video&orientation_lock=portrait";
+			var url = host + "?" + sdkKey + "&" + bundle + "&" + def + "&" + platform + "&accept=video&orientation_lock=portrait";
 			Debug.Log ("applovin _getXML:"+host);
 			using (WWW www = new WWW(url)) {
 				yield return www;				

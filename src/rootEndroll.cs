@@ -36,9 +36,7 @@ public class rootEndroll : MonoBehaviour
             foreach (string rirekiRow in stillList)
             {
                 string[] rirekiRowList = rirekiRow.Split(',');	//・・・を分解
-                // Column 1 is read as the file name here, unlike the gallery, which reads it
-                // through the resSTILL enum.
-                string stillName = Utility.LIST_ITEM(rirekiRowList, 1);
+                string stillName = Utility.LIST_ITEM(rirekiRowList, (int)_Global.resSTILL.filename);
 
                 if (!_Global.Instance.GET_STILL_CONTAIN(stillName)) { continue; }
 
@@ -82,11 +80,11 @@ public class rootEndroll : MonoBehaviour
         _SenarioPlayer SI = _SenarioPlayer.Instance;
         _MyCache MI = _MyCache.Instance;
         SenarioStepInfo SSI = SI.getSenarioStepInfo();
-        string A = SSI.actorName;
+        string actorName = SSI.actorName;
 
 
         //	ハッピーエンドのデータ
-        viewImageListUnit unit = viewImageList.Instance.getSceneImage(A, localizeText.VIEWIMAGELIST_HAPPYEND);
+        viewImageListUnit unit = viewImageList.Instance.getSceneImage(actorName, localizeText.VIEWIMAGELIST_HAPPYEND);
         if (null == unit)
         {
             //	ハッピーエンドのデータ無い場合は、プロダクトの初期部分を表示
@@ -174,11 +172,11 @@ public class rootEndroll : MonoBehaviour
     private void Start()
     {
         // A score at or above the threshold picks the happy ending panel.
-        bool halfCapter = (localizeText.KOUKANDO_Threshold <= _SenarioPlayer.Instance.KOUKANDO());
+        bool isHappy = (localizeText.KOUKANDO_Threshold <= _SenarioPlayer.Instance.KOUKANDO());
 
         addBlackPanel();
         addMessagePanel();
-        addLastPanel(halfCapter);
+        addLastPanel(isHappy);
 
         // Layout runs after all three panels exist, since it stacks whatever children are there.
         _scrollContent.GetComponent<endrollLayout>().updateContentSize();

@@ -96,8 +96,8 @@ public class rootLoading : MonoBehaviour
                             -1 != flg.IndexOf("normalEnd"))
                         {
                             //	キャラクターパート進める
-                            bool halfCapter = (localizeText.KOUKANDO_Threshold <= GLI.GET_KOUKANDO(actorName));
-                            SI.initSenarioNumber(actorName, halfCapter ? 10 : 11, 0);
+                            bool isHappy = (localizeText.KOUKANDO_Threshold <= GLI.GET_KOUKANDO(actorName));
+                            SI.initSenarioNumber(actorName, isHappy ? 10 : 11, 0);
                         }
                     }
 
@@ -141,25 +141,22 @@ public class rootLoading : MonoBehaviour
             }
         }
 
-        // Despite its name, isAdEnable is true while the ad size is unknown or a fade is running,
-        // and then the panel fades out.
-        bool isAdEnable = false;
-        float valmedorWidth = -1;
-        float valmedorHeight = -1;
-
-        valmedorWidth = _AdSelectManager.Instance.getCurrentWidth();
-        valmedorHeight = _AdSelectManager.Instance.getCurrentHeight();
+        // hidePanel is true while the ad size is unknown or a fade is running, and then the panel
+        // fades out.
+        bool hidePanel = false;
+        float adWidth = _AdSelectManager.Instance.getCurrentWidth();
+        float adHeight = _AdSelectManager.Instance.getCurrentHeight();
 
         //	背景画像を広告サイズからちょっと大きくしたサイズにすると共に
-        isAdEnable |= valmedorWidth <= 0;
-        isAdEnable |= valmedorHeight <= 0;
+        hidePanel |= adWidth <= 0;
+        hidePanel |= adHeight <= 0;
         //	アドエラー時もダメ
 
         //	フェード時にもダメ
-        isAdEnable |= 0.0f < alpha;
+        hidePanel |= 0.0f < alpha;
 
         // Eases 20% of the way toward the target each frame, e.g. 0 goes to 0.2 and then 0.36.
-        _S += ((isAdEnable ? 0: 1) - _S) * 0.2f;
+        _S += ((hidePanel ? 0: 1) - _S) * 0.2f;
 
 
 
@@ -176,8 +173,8 @@ public class rootLoading : MonoBehaviour
 
         // The size only grows, keeping the largest ad size seen, so the panel never shrinks; it is
         // 150 larger than the ad.
-        _AdWidth = _AdWidth < valmedorWidth ? valmedorWidth : _AdWidth;
-        _AdHeight = _AdHeight < valmedorHeight ? valmedorHeight : _AdHeight;
+        _AdWidth = _AdWidth < adWidth ? adWidth : _AdWidth;
+        _AdHeight = _AdHeight < adHeight ? adHeight : _AdHeight;
         rtPanel.sizeDelta = new Vector3(_AdWidth + 150, _AdHeight + 150, 0);
         rtPanel.anchoredPosition = new Vector3(12, -12, 0);//	枠外の左上
 
@@ -201,11 +198,11 @@ public class rootLoading : MonoBehaviour
 
 
         //	ロード中プログレスバー
-        float valuee = _timer / maximum;
-        valuee = (valuee < 0) ? 0 : valuee;
-        valuee = (1 < valuee) ? 1 : valuee;
+        float progress = _timer / maximum;
+        progress = (progress < 0) ? 0 : progress;
+        progress = (1 < progress) ? 1 : progress;
         Slider slider = _LoadingGauge.GetComponent<Slider>();
-        slider.value = valuee;
+        slider.value = progress;
     }
 
 

@@ -29,7 +29,7 @@ public class rootSetting : MonoBehaviour
     /// Fixes the grid cell at 1000 wide and as tall as the text's preferred height, then resets the
     /// view to the top.
     /// </summary>
-    void clac(GameObject textbox, GameObject scrollView)
+    void calc(GameObject textbox, GameObject scrollView)
     {
         Text txt = textbox.GetComponent<Text>();
         Transform prt = textbox.transform.parent;
@@ -83,9 +83,9 @@ public class rootSetting : MonoBehaviour
         if (_chkTimer <= 1f)
         {
             _chkTimer += Time.deltaTime;
-            clac(_textFAQ, _scrollViewFAQ);
-            clac(_textKIYAKU, _scrollViewKIYAKU);
-            clac(_textASOBIKATA, _scrollViewASOBIKATA);
+            calc(_textFAQ, _scrollViewFAQ);
+            calc(_textKIYAKU, _scrollViewKIYAKU);
+            calc(_textASOBIKATA, _scrollViewASOBIKATA);
             GetComponent<NameInputCore>().resetInputField();    // なぜか最下層のページだと、入力欄が生成されないまま表示されるため苦肉の策。
         }
 

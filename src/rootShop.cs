@@ -65,7 +65,7 @@ public class rootShop : MonoBehaviour {
     //////////////////////////////////////////////////////////////////////////////
     //	テキストの高さに合わせてセルを調整
     //////////////////////////////////////////////////////////////////////////////
-    private void clac(GameObject textbox, GameObject scrollView) {
+    private void calc(GameObject textbox, GameObject scrollView) {
 
         //-------------------------------
         //	描画処理
@@ -97,7 +97,7 @@ public class rootShop : MonoBehaviour {
         {
             // Commas are stripped because the loaded text comes from a comma-separated sheet.
             Utility.setComponentText(_textTOKUSYO, Utility.LOAD(__localizeCommon.FILENAME_xlsx_TOKUSYO).Replace(",", string.Empty));
-            clac(_textTOKUSYO, _scrollviewTOKUSYO);
+            calc(_textTOKUSYO, _scrollviewTOKUSYO);
             _tokusyoButton.SetActive(true);
         }
         else
@@ -337,12 +337,12 @@ public class rootShop : MonoBehaviour {
                 var validator = new CrossPlatformValidator(GooglePlayTangle.Data(), AppleTangle.Data(), bundleID);
                 // On Google Play, result has a single product ID.
                 // On Apple stores, receipts contain multiple products.
-                IPurchaseReceipt[] Stub = validator.Validate(P.receipt);
+                IPurchaseReceipt[] receipts = validator.Validate(P.receipt);
                 // For informational purposes, we list the receipt(s)
                 int iNUM = 0;
                 // An Apple receipt can hold several products, but only entries equal to
                 // P.definition.id grant gems.
-                foreach (IPurchaseReceipt productReceipt in Stub)
+                foreach (IPurchaseReceipt productReceipt in receipts)
                 {
                     iNUM++;
                     Plog("validate" + iNUM + ":productID:" + productReceipt.productID);
@@ -508,7 +508,7 @@ public class rootShop : MonoBehaviour {
         if( _chkTimer <= 1.0f )
         {
             _chkTimer += Time.deltaTime;
-            clac(_textTOKUSYO, _scrollviewTOKUSYO);
+            calc(_textTOKUSYO, _scrollviewTOKUSYO);
         }
         Utility.setComponentText( _diamond, "×" + _Global.Instance.GET_PURCHASE_DIAMOND().ToString());
         updateButton();

@@ -230,8 +230,8 @@ public class rootTop : MonoBehaviour
 	{
 		closeReviewUI();
 
-		string[] reviewTexitems = Utility.LOAD_LINE(__localizeCommon.FILENAME_xlsx_xlsx_clear_share, 0);
-		string reviewText = Utility.LIST_ITEM(reviewTexitems, 1);
+		string[] reviewTextItems = Utility.LOAD_LINE(__localizeCommon.FILENAME_xlsx_xlsx_clear_share, 0);
+		string reviewText = Utility.LIST_ITEM(reviewTextItems, 1);
 
 		_blackPanel.SetActive(true);
 
@@ -258,23 +258,23 @@ public class rootTop : MonoBehaviour
 		// inside fields are written as -*-COMMA-*-.
 		string[] data = script.Replace("[R]", string.Empty).Split('\n');
 		List<string> cand = new List<string>();
-		foreach(string string01 in data){
-			string[] row = string01.Split(',');
+		foreach(string line in data){
+			string[] row = line.Split(',');
 			// Rows with fewer than two columns have no actor and are skipped. A kept row must
 			// still have six columns to be read below.
 			if( row.Length <2 ){
 				continue;
 			}
 
-			string tanna = row[1];
-			if( tanna.Equals( actorName ) ){
-				cand.Add(string01);
+			string rowActor = row[1];
+			if( rowActor.Equals( actorName ) ){
+				cand.Add(line);
 				continue;
 			}
 
 			// With no current actor, rows for KOTONE_NAME are used instead.
-			if( actorName.Equals(string.Empty) && tanna.Equals( localizeText.KOTONE_NAME ) ){
-				cand.Add(string01);
+			if( actorName.Equals(string.Empty) && rowActor.Equals( localizeText.KOTONE_NAME ) ){
+				cand.Add(line);
 				continue;
 			}
 

@@ -61,8 +61,6 @@ public class rootTopDiamond : MonoBehaviour
     public GameObject _videoButton;
     public GameObject _PopupUIType3VideoButton;
 
-	static UnityAction ee;
-
 	void UI(GameObject obj, bool flg)
 	{
 		Animator ani = obj.GetComponent<Animator>();
@@ -105,10 +103,10 @@ public class rootTopDiamond : MonoBehaviour
 		int reachStepNo = global.GET_REACH_SCRIPT_NUMBER(actorName);
 
 		// Replaying up to the furthest point reached is free. So is having no actor selected.
-		bool isCase0 = chapter < reachChapter;
-		bool isCase3 = chapter == reachChapter && stepNo <= reachStepNo;
-		bool isKaigiCondition = actorName.Length <= 0;
-		bool isFreePlay = isCase0 || isCase3 || isKaigiCondition;
+		bool isBeforeReachChapter = chapter < reachChapter;
+		bool isWithinReachStep = chapter == reachChapter && stepNo <= reachStepNo;
+		bool isNoActor = actorName.Length <= 0;
+		bool isFreePlay = isBeforeReachChapter || isWithinReachStep || isNoActor;
 
 		if (isFreePlay) {
 			UI(_PopupUIType4, true);
@@ -273,10 +271,10 @@ public class rootTopDiamond : MonoBehaviour
 		// play gives 2 left. The counter is hidden when none are left.
 		cnt = cnt <= 0 ? 0 : cnt;
 		cnt = 3 <= cnt ? 3 : cnt;
-		int eu = 3 - cnt;
-		Sprite sp = _movieCount[eu];
+		int movieLeft = 3 - cnt;
+		Sprite sp = _movieCount[movieLeft];
 		Utility.setComponentImage(_MovieCountUI, sp);
-		_MovieCountUI.SetActive(1 <= eu);
+		_MovieCountUI.SetActive(1 <= movieLeft);
 
 		recoverDiamondButtonUpdate();
 	}

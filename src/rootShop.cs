@@ -351,7 +351,7 @@ public class rootShop : MonoBehaviour {
                     GooglePlayReceipt googlePlayReceipt = productReceipt as GooglePlayReceipt;
                     if (null != googlePlayReceipt)
                     {
-                        if ((googlePlayReceipt.productID.Equals(P.definition.id)))
+                        if (googlePlayReceipt.productID.Equals(P.definition.id))
                         {
                             Plog("validate" + iNUM + ":androidOK");
                             // Analytics are sent only when __BUY returns true.
@@ -365,7 +365,7 @@ public class rootShop : MonoBehaviour {
                     AppleInAppPurchaseReceipt appleReceipt = productReceipt as AppleInAppPurchaseReceipt;
                     if (null != appleReceipt)
                     {
-                        if ((appleReceipt.productID.Equals(P.definition.id)))
+                        if (appleReceipt.productID.Equals(P.definition.id))
                         {
                             Plog("validate" + iNUM + ":iosOK");
                             if (__BUY(appleReceipt.productID))

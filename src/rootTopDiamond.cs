@@ -187,8 +187,8 @@ public class rootTopDiamond : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Does not subtract here. It only raises a flag that rootMainGameStep2 reads, presumably to
-	/// deduct later. A free replay sets no flag.
+	/// Does not subtract here. It only queues one diamond, which rootMainGameStep2 deducts. A free
+	/// replay queues none.
 	/// </summary>
 	public bool comsumeDiamond()
 	{

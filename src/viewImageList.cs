@@ -32,7 +32,7 @@ public class viewImageList
         foreach(string line in lineList)
         {
             string[]    itemList    = line.Split(',');
-            // Rows with six or fewer fields, such as blank lines, are skipped. Only fields 0, 1
+            // Rows with five or fewer fields, such as blank lines, are skipped. Only fields 0, 1
             // and 3 are read.
             if (itemList.Length <= 5)
                 continue;
